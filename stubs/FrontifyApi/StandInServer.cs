@@ -65,9 +65,9 @@ public static class StandInServer
 
         return app;
 
-        JsonObject FindLibrary(string id) => data["brands"]!.AsArray()
-            .SelectMany(brand => brand!["libraries"]!.AsArray())
-            .FirstOrDefault(library => Text(library!, "id") == id)?.AsObject();
+        IEnumerable<JsonNode> Libraries() => data["brands"]!.AsArray().SelectMany(brand => brand!["libraries"]!.AsArray())!;
+
+        JsonObject FindLibrary(string id) => Libraries().FirstOrDefault(library => Text(library, "id") == id)?.AsObject();
 
         JsonNode Brand(JsonNode brand) => new JsonObject
         {
@@ -113,8 +113,7 @@ public static class StandInServer
         JsonObject ImagesInCollection(string query, string baseUrl)
         {
             var collectionId = Argument(query, @"node\(id:\s*");
-            var collection = data["brands"]!.AsArray().SelectMany(brand => brand!["libraries"]!.AsArray())
-                .SelectMany(library => library!["collections"]!.AsArray())
+            var collection = Libraries().SelectMany(library => library["collections"]!.AsArray())
                 .FirstOrDefault(collection => Text(collection!, "id") == collectionId);
             if (collection is null) return null;
             var words = Argument(query, @"term:\s*").Split(' ', StringSplitOptions.RemoveEmptyEntries);
