@@ -39,7 +39,8 @@ namespace AdaptiveImages.Frontify
         private static FrontifySettings Settings => _frontifySettings.Service;
 
         /// <summary>
-        /// Cached under one key per provider name with a one-hour sliding expiry. ReadStrategy.Wait
+        /// Cached under one key per provider name with a one-hour sliding expiry, together with
+        /// whether the build completed; a failed build is not cached. ReadStrategy.Wait
         /// makes concurrent readers wait for a single build rather than each one calling Frontify.
         /// The factory delegate is synchronous, so each service call is waited on with
         /// GetAwaiter().GetResult().
@@ -47,6 +48,7 @@ namespace AdaptiveImages.Frontify
         public IList<IImageProviderOption> Options => _cache.Service.ReadThrough($"AdaptiveImages_{Name}_Options", () =>
         {
             var options = new List<IImageProviderOption>();
+            var complete = true;
 
             try
             {
@@ -114,15 +116,17 @@ namespace AdaptiveImages.Frontify
             catch (Exception exc)
             {
                 // Any failure ends the build, which returns the options added so far (possibly
-                // none); the error is logged, not rethrown.
+                // none) without caching them, so the next read builds again; the error is logged,
+                // not rethrown.
                 _logger.Service.LogError(exc, "Failed to retrieve Frontify brands, libraries, or collections.");
+                complete = false;
             }
 
-            return options;
-        }, _ =>
+            return Tuple.Create(options, complete);
+        }, result =>
         {
-            return new CacheEvictionPolicy(TimeSpan.FromHours(1), CacheTimeoutType.Sliding);
-        }, ReadStrategy.Wait);
+            return result.Item2 ? new CacheEvictionPolicy(TimeSpan.FromHours(1), CacheTimeoutType.Sliding) : CacheEvictionPolicy.Empty;
+        }, ReadStrategy.Wait).Item1;
 
         /// <summary>
         /// Settable so another generator can replace the description-based default.
@@ -132,7 +136,7 @@ namespace AdaptiveImages.Frontify
         /// <summary>
         /// GetAsync only produces FrontifyImageProviderAsset instances, so the cast holds. The
         /// bytes come from the asset's download URL, and the MIME type is built from the extension:
-        /// "png" gives image/png.
+        /// "png" gives image/png, while jpg, tif and svg get image/jpeg, image/tiff and image/svg+xml.
         /// </summary>
         public async Task<IImageProviderAssetData> DownloadAsync(string id)
         {
@@ -140,7 +144,13 @@ namespace AdaptiveImages.Frontify
             var bytes = await _frontify.Service.Download(asset.Url);
             return new ImageProviderAssetData
             {
-                MimeType = $"image/{asset.FileExtension}",
+                MimeType = asset.FileExtension switch
+                {
+                    "jpg" => "image/jpeg",
+                    "tif" => "image/tiff",
+                    "svg" => "image/svg+xml",
+                    _ => $"image/{asset.FileExtension}"
+                },
                 Bytes = bytes
             };
         }
@@ -182,7 +192,7 @@ namespace AdaptiveImages.Frontify
             if (!providerOption.Capabilities.HasFlag(ImageProviderOptionCapability.BrowseFilesInFolder) && string.IsNullOrWhiteSpace(criteria)) return [];
 
             // Options without a library, such as a brand node with several libraries, return an
-            // empty list.
+            // empty list, except the brand's 📂 entry below.
             if (providerOption.LibraryId is not null)
             {
                 // Collection nodes search within their collection. Library nodes search by
@@ -200,6 +210,17 @@ namespace AdaptiveImages.Frontify
                     assets.AddRange((await _frontify.Service.SearchInFolderAsync(providerOption.LibraryId, providerOption.FolderId, criteria, searchResultPage ?? 1, providerOption.SearchResultPageSize ?? 20)).Select(x => x.ToImageProviderAsset(Name)));
                     return assets;
                 }
+            }
+
+            // The brand's 📂 entry searches each of the brand's libraries for the page.
+            if (providerOption.Id == $"{Name}_brand_{providerOption.BrandId}_everything")
+            {
+                var assets = new List<IImageProviderAsset>();
+                foreach (var library in (await _frontify.Service.GetBrandsAsync()).Where(brand => brand.Id == providerOption.BrandId).SelectMany(brand => brand.Libraries))
+                {
+                    assets.AddRange((await _frontify.Service.SearchInFolderAsync(library.Id, null, criteria, searchResultPage ?? 1, providerOption.SearchResultPageSize ?? 20)).Select(x => x.ToImageProviderAsset(Name)));
+                }
+                return assets;
             }
 
             return [];

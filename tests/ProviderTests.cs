@@ -105,9 +105,13 @@ public class ProviderTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public void Options_are_empty_when_the_token_is_refused()
+    public void Options_are_empty_when_the_token_is_refused_and_built_again_once_it_is_taken()
     {
-        Assert.Empty(Start(token: "wrong-token").Options);
+        var provider = Start(token: "wrong-token");
+        Assert.Empty(provider.Options);
+
+        _services.GetRequiredService<FrontifySettings>().Token = "test-token";
+        Assert.Equal(2, provider.Options.Count);
     }
 
     [Fact]
@@ -117,6 +121,7 @@ public class ProviderTests(ServerFixture server) : IClassFixture<ServerFixture>
 
         Assert.Equal(["img-beach"], await Search(provider, "frontify_collection_col-summer", ""));
         Assert.Equal(["img-sled"], await Search(provider, "frontify_collection_col-winter", "", 1));
+        Assert.Equal(["img-ski"], await Search(provider, "frontify_collection_col-winter", "", 2));
         Assert.Equal(["img-ski"], await Search(Start(), "frontify_collection_col-winter", "slope"));
     }
 
@@ -129,6 +134,8 @@ public class ProviderTests(ServerFixture server) : IClassFixture<ServerFixture>
         Assert.Equal(["img-sled"], await Search(provider, "frontify_library_lib-photos", "red snow"));
         Assert.Equal(["img-press"], await Search(provider, "frontify_brand_brand-globex", "team"));
         Assert.Empty(await Search(provider, "frontify_brand_brand-acme", "red"));
+        Assert.Equal(["img-beach", "img-sled", "img-logo"], await Search(provider, "frontify_brand_brand-acme_everything", ""));
+        Assert.Equal(["img-sled"], await Search(Start(pageSize: 1), "frontify_library_lib-photos", "red", 2));
         await Assert.ThrowsAsync<BadHttpRequestException>(() => provider.SearchAsync("red"));
     }
 

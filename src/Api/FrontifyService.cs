@@ -3,7 +3,7 @@
  * it through GraphUtilities.Query over the injected HttpClient, and maps the DTO tree it gets back
  * onto Brand, Library, Collection, Folder and Asset objects. Caller-supplied IDs and search text
  * go through GraphUtilities.Escape before being spliced into that text. Both search methods fetch
- * extra rows, drop images with an unapproved workflow task in FilterByWorkflowState, and then cut
+ * one page, drop images with an unapproved workflow task in FilterByWorkflowState, and then cut
  * the result down to the page size. Image bytes come separately from Download on a second
  * HttpClient, and all fields are readonly, so calls need no particular order.
  */
@@ -232,10 +232,9 @@ internal class FrontifyService
 
         _logger.LogDebug("Searching folder '{FolderId}' for: {SearchExpression}", folderId, searchExpression);
 
-        // Fetches twice the page size, capped at 100, so Take(pageSize) can still fill the page
-        // after unapproved images are removed. For example, pageSize 30 asks for 60 and pageSize
-        // 80 asks for 100.
-        var limit = Math.Min(100, pageSize * 2);
+        // Fetches the page size, capped at 100, so that the server's pages follow one another
+        // without gaps. For example, pageSize 30 asks for 30 and pageSize 120 asks for 100.
+        var limit = Math.Min(100, pageSize);
 
         // In the $$ raw string, interpolation needs double braces, so single braces stay literal
         // GraphQL. The filter keeps jpg, png, tif and gif files, and items are aliased as images
@@ -313,7 +312,7 @@ internal class FrontifyService
                 }
         """, _httpClient);
 
-        if (result == null)
+        if (result?.Data?.Library == null)
         {
             return Array.Empty<Asset>();
         }
@@ -347,8 +346,8 @@ internal class FrontifyService
 
         _logger.LogDebug("Searching collection '{CollectionId}' for: {SearchExpression}", collectionId, search);
 
-        // Same over-fetch rule as the folder search: twice the page size, capped at 100.
-        var limit = Math.Min(100, pageSize * 2);
+        // Same limit rule as the folder search: the page size, capped at 100.
+        var limit = Math.Min(100, pageSize);
 
         // Fetches the collection as a node aliased library, so the response has the same
         // Data.Library.Assets.Images shape and reuses SearchImagesResponseWrapperDto. The
@@ -400,7 +399,7 @@ internal class FrontifyService
             }
         """, _httpClient);
 
-        if (result == null)
+        if (result?.Data?.Library == null)
         {
             return Array.Empty<Asset>();
         }
