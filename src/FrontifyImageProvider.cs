@@ -212,13 +212,16 @@ namespace AdaptiveImages.Frontify
                 }
             }
 
-            // The brand's 📂 entry searches each of the brand's libraries for the page.
+            // The brand's 📂 entry searches each library option under its brand in the browse tree
+            // for the page.
             if (providerOption.Id == $"{Name}_brand_{providerOption.BrandId}_everything")
             {
                 var assets = new List<IImageProviderAsset>();
-                foreach (var library in (await _frontify.Service.GetBrandsAsync()).Where(brand => brand.Id == providerOption.BrandId).SelectMany(brand => brand.Libraries))
+                var libraries = Options.OfType<FrontifyImageProviderOption>().Where(brand => brand.BrandId == providerOption.BrandId)
+                    .SelectMany(brand => brand.Children.OfType<FrontifyImageProviderOption>()).Where(library => library.LibraryId is not null);
+                foreach (var library in libraries)
                 {
-                    assets.AddRange((await _frontify.Service.SearchInFolderAsync(library.Id, null, criteria, searchResultPage ?? 1, providerOption.SearchResultPageSize ?? 20)).Select(x => x.ToImageProviderAsset(Name)));
+                    assets.AddRange(await SearchAsync(criteria, [library], searchResultPage));
                 }
                 return assets;
             }
