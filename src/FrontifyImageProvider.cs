@@ -65,7 +65,7 @@ namespace AdaptiveImages.Frontify
                         // LibraryId is set only for a brand with exactly one library, so searching
                         // on the brand node goes straight to that library; with zero or several
                         // libraries it stays null.
-                        var o = new FrontifyImageProviderOption
+                        var brandOption = new FrontifyImageProviderOption
                         {
                             Id = $"{Name}_brand_{brand.Id}",
                             DisplayName = $"🎨 {brand.Name}",
@@ -75,7 +75,7 @@ namespace AdaptiveImages.Frontify
                         };
                         if (brand.Libraries.Count > 1 && Settings.Libraries.Count == 0)
                         {
-                            o.Children.Add(new FrontifyImageProviderOption { Id = $"{Name}_brand_{brand.Id}_everything", BrandId = brand.Id, DisplayName = $"📂", SearchResultPageSize = pageSize });
+                            brandOption.Children.Add(new FrontifyImageProviderOption { Id = $"{Name}_brand_{brand.Id}_everything", BrandId = brand.Id, DisplayName = "📂", SearchResultPageSize = pageSize });
                         }
                         foreach (var library in brand.Libraries)
                         {
@@ -84,7 +84,7 @@ namespace AdaptiveImages.Frontify
                             if (!Settings.Libraries.Any(libraryId => !string.IsNullOrWhiteSpace(libraryId)) ||
                             Settings.Libraries.Contains(library.Id))
                             {
-                                var o2 = new FrontifyImageProviderOption { Id = $"{Name}_library_{library.Id}", LibraryId = library.Id, DisplayName = $"🗄️ {library.Name}", SearchResultPageSize = pageSize };
+                                var libraryOption = new FrontifyImageProviderOption { Id = $"{Name}_library_{library.Id}", LibraryId = library.Id, DisplayName = $"🗄️ {library.Name}", SearchResultPageSize = pageSize };
                                 // Makes one collection request per kept library; a null result is
                                 // treated as having no collections.
                                 var collections = _frontify.Service.GetCollectionsAsync(library.Id).GetAwaiter().GetResult() ?? [];
@@ -92,11 +92,11 @@ namespace AdaptiveImages.Frontify
                                 // at least two collections.
                                 if (collections.Count() > 1)
                                 {
-                                    o2.Children.Add(new FrontifyImageProviderOption { Id = $"{Name}_library_{library.Id}_everything", LibraryId = library.Id, DisplayName = $"🔎", SearchResultPageSize = pageSize });
+                                    libraryOption.Children.Add(new FrontifyImageProviderOption { Id = $"{Name}_library_{library.Id}_everything", LibraryId = library.Id, DisplayName = "🔎", SearchResultPageSize = pageSize });
                                 }
                                 foreach (var collection in collections)
                                 {
-                                    var o3 = new FrontifyImageProviderOption
+                                    var collectionOption = new FrontifyImageProviderOption
                                     {
                                         Id = $"{Name}_collection_{collection.Id}",
                                         LibraryId = library.Id,
@@ -104,12 +104,12 @@ namespace AdaptiveImages.Frontify
                                         DisplayName = $"📁 {collection.Name}",
                                         SearchResultPageSize = pageSize
                                     };
-                                    o2.Children.Add(o3);
+                                    libraryOption.Children.Add(collectionOption);
                                 }
-                                o.Children.Add(o2);
+                                brandOption.Children.Add(libraryOption);
                             }
                         }
-                        options.Add(o);
+                        options.Add(brandOption);
                     }
                 }
             }
