@@ -7,7 +7,6 @@
  * the result down to the page size. Image bytes come separately from Download on a second
  * HttpClient, and all fields are readonly, so calls need no particular order.
  */
-using System.Text.Json;
 using AdaptiveImages.Frontify.Api.Dto;
 using Microsoft.Extensions.Logging;
 

@@ -2,8 +2,6 @@
  * Deserialization target for the single-asset query; GetAssetAsync maps Data.Asset through
  * ToAsset.
  */
-using System.Text.Json.Serialization;
-
 namespace AdaptiveImages.Frontify.Api.Dto;
     
 /// <summary>

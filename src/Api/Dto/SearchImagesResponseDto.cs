@@ -2,8 +2,6 @@
  * Deserialization target shared by both search queries. The nesting follows the data, library and
  * assets levels of the response, and Images receives the items aliased as images.
  */
-using System.Text.Json.Serialization;
-
 namespace AdaptiveImages.Frontify.Api.Dto;
 
 /// <summary>
